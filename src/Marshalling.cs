@@ -2,6 +2,7 @@ using Assimp;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Text;
 using UnityEngine;
 
 namespace Assimp
@@ -153,6 +154,21 @@ namespace Assimp
         public int MaterialIndex => (int)mMaterialIndex;
     }
 
+    public struct aiAABB
+    {
+#pragma warning disable 414, 169
+        aiVector3D mMin;
+        aiVector3D mMax;
+#pragma warning restore 414, 169
+    }
+
+    public enum aiMorphingMethod
+    {
+        aiMorphingMethod_VERTEX_BLEND = 0x1,
+        aiMorphingMethod_MORPH_NORMALIZED = 0x2,
+        aiMorphingMethod_MORPH_RELATIVE = 0x3
+    }
+
     public struct aiColor4D
     {
 #pragma warning disable 414, 169
@@ -162,6 +178,36 @@ namespace Assimp
         public static implicit operator Color(aiColor4D color)
         {
             return new Color(color.r, color.g, color.b, color.a);
+        }
+    }
+
+    public struct aiVector3D
+    {
+#pragma warning disable 414, 169
+        float x, y, z;
+#pragma warning restore 414, 169
+
+        public static implicit operator Vector3(aiVector3D vector)
+        {
+            return new Vector3(vector.x, vector.y, vector.z);
+        }
+    }
+
+    /// <summary>
+    /// A length and a fixed buffer of 1024 bytes holding UTF-8 text.
+    /// </summary>
+    public struct aiString
+    {
+#pragma warning disable 414, 169
+        uint length;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1024)]
+        byte[] data;
+#pragma warning restore 414, 169
+
+        public static implicit operator string(aiString value)
+        {
+            return Encoding.UTF8.GetString(value.data, 0, (int)value.length);
         }
     }
     /// <summary>
@@ -267,6 +313,81 @@ namespace Assimp
     }
 
 
+    public enum aiPropertyTypeInfo
+    {
+        aiPTI_Float = 0x1,
+        aiPTI_Double = 0x2,
+        aiPTI_String = 0x3,
+        aiPTI_Integer = 0x4,
+        aiPTI_Buffer = 0x5
+    }
+
+    public enum aiTextureType
+    {
+        aiTextureType_NONE = 0,
+        aiTextureType_DIFFUSE = 1,
+        aiTextureType_SPECULAR = 2,
+        aiTextureType_AMBIENT = 3,
+        aiTextureType_EMISSIVE = 4,
+        aiTextureType_HEIGHT = 5,
+        aiTextureType_NORMALS = 6,
+        aiTextureType_SHININESS = 7,
+        aiTextureType_OPACITY = 8,
+        aiTextureType_DISPLACEMENT = 9,
+        aiTextureType_LIGHTMAP = 10,
+        aiTextureType_REFLECTION = 11,
+        aiTextureType_BASE_COLOR = 12,
+        aiTextureType_NORMAL_CAMERA = 13,
+        aiTextureType_EMISSION_COLOR = 14,
+        aiTextureType_METALNESS = 15,
+        aiTextureType_DIFFUSE_ROUGHNESS = 16,
+        aiTextureType_AMBIENT_OCCLUSION = 17,
+        aiTextureType_UNKNOWN = 18,
+        aiTextureType_SHEEN = 19,
+        aiTextureType_CLEARCOAT = 20,
+        aiTextureType_TRANSMISSION = 21
+    }
+
+    public enum aiShadingMode
+    {
+        aiShadingMode_Flat = 0x1,
+        aiShadingMode_Gouraud = 0x2,
+        aiShadingMode_Phong = 0x3,
+        aiShadingMode_Blinn = 0x4,
+        aiShadingMode_Toon = 0x5,
+        aiShadingMode_OrenNayar = 0x6,
+        aiShadingMode_Minnaert = 0x7,
+        aiShadingMode_CookTorrance = 0x8,
+        aiShadingMode_NoShading = 0x9,
+        aiShadingMode_Fresnel = 0xa,
+        aiShadingMode_PBR_BRDF = 0xb
+    }
+
+    /// <summary>
+    /// An embedded texture. A height of 0 means pcData holds the compressed file, mWidth bytes long;
+    /// otherwise it holds mWidth by mHeight texels of 4 bytes each.
+    /// </summary>
+    public struct aiTexture
+    {
+#pragma warning disable 414, 169
+        uint mWidth;
+        uint mHeight;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 9)]
+        byte[] achFormatHint;
+
+        IntPtr pcData;
+
+        aiString mFilename;
+#pragma warning restore 414, 169
+
+        public string FileName => mFilename;
+
+        public IntPtr NativePtr => pcData;
+
+        public uint NativeDataSize => mHeight == 0 ? mWidth : mWidth * mHeight * 4;
+    }
+
     /// <summary>
     /// The native matrix is row-major with rows a to d, so each Unity column is built from one
     /// letter column.
@@ -345,6 +466,19 @@ namespace Assimp
 
         public List<aiString> Keys => Marshalling.GetList<aiString>(mKeys, (int)mNumProperties);
         public List<aiMetadataEntry> Values => Marshalling.GetList<aiMetadataEntry>(mValues, (int)mNumProperties);
+    }
+
+    public enum aiMetadataType
+    {
+        AI_BOOL = 0,
+        AI_INT32 = 1,
+        AI_UINT64 = 2,
+        AI_FLOAT = 3,
+        AI_DOUBLE = 4,
+        AI_AISTRING = 5,
+        AI_AIVECTOR3D = 6,
+        AI_AIMETADATA = 7,
+        AI_META_MAX = 8
     }
 
     public struct aiMetadataEntry
@@ -455,6 +589,14 @@ namespace Assimp
         public double TicksPerSeconds => mTicksPerSecond;
     }
 
+    public enum aiAnimBehaviour
+    {
+        aiAnimBehaviour_DEFAULT = 0x0,
+        aiAnimBehaviour_CONSTANT = 0x1,
+        aiAnimBehaviour_LINEAR = 0x2,
+        aiAnimBehaviour_REPEAT = 0x3
+    }
+
     public struct aiNodeAnim
     {
 #pragma warning disable 414, 169
@@ -478,6 +620,16 @@ namespace Assimp
         public List<aiVectorKey> ScaleKeys => Marshalling.GetList<aiVectorKey>(mScalingKeys, (int)mNumScalingKeys);
     }
 
+    public struct aiVectorKey
+    {
+#pragma warning disable 414, 169
+        double mTime;
+        aiVector3D mValue;
+#pragma warning restore 414, 169
+        public double Time => mTime;
+        public Vector3 Value => mValue;
+    }
+
     public struct aiQuatKey
     {
 #pragma warning disable 414, 169
@@ -486,6 +638,16 @@ namespace Assimp
 #pragma warning restore 414, 169
         public double Time => mTime;
         public Quaternion Value => mValue;
+    }
+
+    public struct aiVertexWeight
+    {
+#pragma warning disable 414, 169
+        uint mVertexId;
+        float mWeight;
+#pragma warning restore 414, 169
+        public int VertexId => (int)mVertexId;
+        public float Weight => mWeight;
     }
 
     /// <summary>
@@ -522,6 +684,20 @@ namespace Assimp
 
         public string Name => mName;
         public List<aiSkeletonBone> SkeletonBones => Marshalling.GetPointerableList<aiSkeletonBone>(mBones, (int)mNumBones);
+    }
+
+    public struct aiSkeletonBone
+    {
+#pragma warning disable 414, 169
+        int mParent;
+        IntPtr mArmature;
+        IntPtr mNode;
+        uint mNumnWeights;
+        IntPtr mMeshId;
+        IntPtr mWeights;
+        aiMatrix4x4 mOffsetMatrix;
+        aiMatrix4x4 mLocalMatrix;
+#pragma warning restore 414, 169
     }
 
     /// <summary>
