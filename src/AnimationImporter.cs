@@ -61,7 +61,6 @@ namespace Assimp
         {
             var isConstant = true;
             var constantValue = aiAnimationChannel.ScaleKeys.FirstOrDefault().Value;
-            constantValue = LeftHandedSystem.GetVector3(constantValue);
             //Apply transform
             var xScaleAnimationCurve = new AnimationCurve();
             var yScaleAnimationCurve = new AnimationCurve();

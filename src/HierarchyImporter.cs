@@ -74,7 +74,7 @@ namespace Assimp
             targetObject.transform.parent = parent;
             if (!isRoot)
             {
-                var nodeTransform = LeftHandedSystem.GetMatrix(node.Transform) * offset;
+                var nodeTransform = offset * LeftHandedSystem.GetMatrix(node.Transform);
                 targetObject.transform.localPosition = nodeTransform.GetPosition();
                 targetObject.transform.localRotation = nodeTransform.rotation;
                 // Decomposing into position, rotation and lossy scale discards any shear in the

@@ -292,8 +292,17 @@ namespace Assimp
             return value.Value;
         }
 
+        /// <summary>
+        /// A colour stored as three floats (12 bytes) gets an alpha of 1.
+        /// </summary>
         public Color? GetColorValue()
         {
+            if (mDataLength == 12)
+            {
+                var rgb = Marshalling.GetList<float>(mData, 3);
+                return new Color(rgb[0], rgb[1], rgb[2], 1f);
+            }
+
             var value = Marshalling.GetValue<aiColor4D>(mData);
             return value;
         }
@@ -304,8 +313,16 @@ namespace Assimp
             return value;
         }
 
+        /// <summary>
+        /// The value is a one-byte bool when it is one byte long, else a 4-byte BOOL.
+        /// </summary>
         public bool? GetBoolValue()
         {
+            if (mDataLength == 1)
+            {
+                return Marshalling.GetValue<byte>(mData) != 0;
+            }
+
             var value = Marshalling.GetValue<bool>(mData);
             return value;
         }

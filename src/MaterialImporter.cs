@@ -72,7 +72,6 @@ namespace Assimp
                     break;
                 }
 
-                case "$clr.transparent":
                 case "$mat.opacity":
                 {
                     var opacity = property.GetFloatValue();
@@ -194,7 +193,7 @@ namespace Assimp
             // Assigning a shader resets the render queue, so the queue chosen by the alpha mode is
             // saved and restored.
             var renderQueue = material.renderQueue;
-            var shadingMode = Marshalling.GetValue<aiShadingMode>(property.NativeValue);
+            var shadingMode = (aiShadingMode?)Marshalling.GetValue<int>(property.NativeValue);
             if (shadingMode.HasValue)
             {
                 switch (shadingMode.Value)
