@@ -27,6 +27,9 @@ namespace Assimp
 
         [DllImport(LibraryName, CallingConvention = CallingConvention.Cdecl)]
         public static extern void aiReleaseImport(IntPtr scene);
+
+        [DllImport(LibraryName, CallingConvention = CallingConvention.Cdecl)]
+        public static extern void aiReleasePropertyStore(IntPtr store);
     }
 
     public struct aiLogStream

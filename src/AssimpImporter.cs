@@ -11,8 +11,14 @@ namespace Assimp
     public static class AssimpImporter
     {
         /// <summary>
+        /// Held here so the delegate is not collected while native code can still call it.
+        /// </summary>
+        private static readonly aiDelegates.aiLogStreamCallback LogCallback = OnLogReceived;
+
+        /// <summary>
         /// Returns null when the file cannot be parsed. The log stream is detached and its memory
-        /// freed on every path, and exceptions are logged and then rethrown.
+        /// freed, and the native scene released, on every path; exceptions are logged and then
+        /// rethrown.
         /// </summary>
         public static AssimpModelContainer Load(string filePath)
         {
@@ -20,15 +26,17 @@ namespace Assimp
             var stream = Marshal.PtrToStructure<aiLogStream>(logger);
             // Native code calls back into this static method. The MonoPInvokeCallback attribute on
             // OnLogReceived lets IL2CPP build the reverse-call stub.
-            stream.Callback = Marshal.GetFunctionPointerForDelegate(new aiDelegates.aiLogStreamCallback(OnLogReceived));
+            stream.Callback = Marshal.GetFunctionPointerForDelegate(LogCallback);
             Marshal.StructureToPtr(stream, logger, true);
             Assimp.aiAttachLogStream(logger);
+            var ptrScene = IntPtr.Zero;
             try
             {
                 var propStore = Assimp.aiCreatePropertyStore();
                 Assimp.aiSetImportPropertyInteger(propStore, "IMPORT_FBX_PRESERVE_PIVOTS", 0);
                 var postProcessFlags = 151126024u;
-                var ptrScene = Assimp.aiImportFileExWithProperties(filePath, postProcessFlags, IntPtr.Zero, propStore);
+                ptrScene = Assimp.aiImportFileExWithProperties(filePath, postProcessFlags, IntPtr.Zero, propStore);
+                Assimp.aiReleasePropertyStore(propStore);
 
                 if (ptrScene == IntPtr.Zero)
                 {
@@ -40,6 +48,7 @@ namespace Assimp
                 if (!sceneObject.HasValue)
                 {
                     DestroyLog(logger);
+                    Assimp.aiReleaseImport(ptrScene);
                     return null;
                 }
 
@@ -62,6 +71,7 @@ namespace Assimp
             catch (Exception exception)
             {
                 DestroyLog(logger);
+                Assimp.aiReleaseImport(ptrScene);
                 Debug.LogException(exception);
                 throw;
             }

@@ -122,11 +122,11 @@ namespace Assimp
 #pragma warning restore 414, 169
 
         /// <summary>
-        /// These public fields come after the mirrored native fields, so marshalling fills them
-        /// from memory past the end of the mesh struct.
+        /// The native vertex and normal arrays, for callers that need addresses rather than copied
+        /// lists.
         /// </summary>
-        public IntPtr VerticesPtr;
-        public IntPtr NormalsPtr;
+        public IntPtr VerticesPtr => mVertices;
+        public IntPtr NormalsPtr => mNormals;
         
         public string Name => mName;
         
@@ -602,8 +602,8 @@ namespace Assimp
         // Duration in ticks
         public double Duration => mDuration;
 
-        // Ticks per second
-        public double TicksPerSeconds => mTicksPerSecond;
+        // Ticks per second. Files that give none report 0, and 25 a second is assumed then.
+        public double TicksPerSeconds => mTicksPerSecond != 0 ? mTicksPerSecond : 25;
     }
 
     public enum aiAnimBehaviour

@@ -260,7 +260,7 @@ namespace Assimp
             material.SetOverrideTag("RenderType", "Transparent"); //definitely trigger new values
             material.SetFloat("_SrcBlend", (float)BlendMode.SrcAlpha);
             material.SetFloat("_DstBlend", (float)BlendMode.OneMinusSrcAlpha);
-            material.SetFloat("_ZWrite", 1.0f);
+            material.SetFloat("_ZWrite", 0.0f);
             material.DisableKeyword("_ALPHATEST_ON");
             material.EnableKeyword("_ALPHABLEND_ON");
             material.DisableKeyword("_ALPHAPREMULTIPLY_ON");

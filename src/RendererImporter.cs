@@ -70,8 +70,8 @@ namespace Assimp
         
         /// <summary>
         /// Meshes must be non-empty, because meshes[0] is read unconditionally. Skinning is decided
-        /// only by whether the first mesh has bones, and later meshes are expected to have bones
-        /// too.
+        /// only by whether the first mesh has bones; a later mesh without bones leaves its vertices
+        /// unweighted.
         /// </summary>
         private static void AddRenderer(GameObject targetGameObject, List<uint> meshes, AssimpModelContainer container, aiScene scene)
         {
@@ -85,20 +85,21 @@ namespace Assimp
                 // merged vertex list built by CreateMesh.
                 var vertices = new AttachedToBoneVertex[mesh.vertices.Length];
 
-                // Bone arrays are sized from the first mesh only, and a later mesh's bone index is
-                // written into the same slots, so its bones share indices with the first mesh's
-                // bones.
-                var bonesElements = new Transform[firstMesh.Bones.Count];
+                // Bones are indexed by name in the order they first appear in the meshes, so meshes
+                // that list different bones, or the same bones in another order, share one array.
+                var boneNames = meshes.SelectMany(meshIndex => scene.Meshes[(int)meshIndex].Bones ?? new List<aiBone>()).Select(bone => bone.Name).Distinct().ToList();
+                var bonesElements = new Transform[boneNames.Count];
                 Transform rootBone = null;
-                var bindPoses = new Matrix4x4[firstMesh.Bones.Count];
+                var bindPoses = new Matrix4x4[boneNames.Count];
                 var offsetVertex = 0;
                 for (int i = 0; i < meshes.Count; i++)
                 {
                     var meshIndex = meshes[i];
                     var currentMesh = scene.Meshes[(int)meshIndex];
-                    for (var index = 0; index < currentMesh.Bones.Count; index++)
+                    for (var index = 0; index < (currentMesh.Bones?.Count ?? 0); index++)
                     {
                         var aiBone = currentMesh.Bones[index];
+                        var boneIndex = boneNames.IndexOf(aiBone.Name);
                         if (aiBone.Weights != null)
                         {
                             // offset would only be useful when there will be more than one skinned mesh with bones
@@ -121,7 +122,7 @@ namespace Assimp
                                 }
 
                                 vertices[vertexIndex].BonesWeight.Add(new BoneWeight1()
-                                    {boneIndex = index, weight = bone.Weight});
+                                    {boneIndex = boneIndex, weight = bone.Weight});
                                 // SetBoneWeights requires each vertex's weights in descending
                                 // order, so the list is re-sorted after every insert.
                                 vertices[vertexIndex].BonesWeight.Sort((a, b) => (b.weight < a.weight ? -1:1)); 
@@ -130,21 +131,20 @@ namespace Assimp
                         }
             
             
-                        // Transforms and the root bone are taken from the first mesh's bones only.
                         // The root bone is the matched transform with the smallest hierarchy
                         // depth.
-                        if (i == 0 && container.Objects.TryGetValue(aiBone.Name, out var element))
+                        if (container.Objects.TryGetValue(aiBone.Name, out var element))
                         {
                             if (!rootBone || element.transform.GetDepthIndex() < rootBone.GetDepthIndex())
                             {
                                 rootBone = element.transform;
                             }
 
-                            bonesElements[index] = element.transform;
+                            bonesElements[boneIndex] = element.transform;
                         }
 
                         var offsetMatrix = LeftHandedSystem.GetMatrix(aiBone.OffsetMatrix);
-                        bindPoses[index] = offsetMatrix;
+                        bindPoses[boneIndex] = offsetMatrix;
                     }
 
                     // This advances the offset in the same order CreateMesh appended vertices,

@@ -6,14 +6,14 @@ namespace Assimp
     public static class TransformExtension
     {
         /// <summary>
-        /// This is a depth-first search over descendants. The sender itself is never matched, and
-        /// Find on each child also accepts a slash-separated path.
+        /// This is a depth-first search over descendants. The sender itself is never matched, a
+        /// child matches by its own name, and Find on each child also accepts a slash-separated path.
         /// </summary>
         public static Transform RecursiveFindTransform(this Transform sender, string name)
         {
             foreach (Transform t in sender)
             {
-                Transform r = t.Find(name);
+                Transform r = t.name == name ? t : t.Find(name);
                 if (r)
                 {
                     return r;

@@ -61,6 +61,12 @@ namespace Assimp.Tests
             // The file has no normals, so they are recalculated from the triangles.
             Assert.Equal(6, mesh.normals.Length);
             Assert.All(mesh.normals, normal => AssertClose(new Vector3(0f, 0f, 1f), normal));
+
+            // The mesh's address of its vertices points at the native vertex array.
+            var scene = Assimp.aiImportFileExWithProperties(DataPath("model.obj"), 0, IntPtr.Zero, IntPtr.Zero);
+            var first = Marshalling.GetValue<aiScene>(scene).Value.Meshes[0];
+            Assert.Equal(first.Vertices, Marshalling.GetList<aiVector3D>(first.VerticesPtr, first.Vertices.Count));
+            Assimp.aiReleaseImport(scene);
         }
 
         [Fact]
@@ -79,6 +85,15 @@ namespace Assimp.Tests
             var weights = mesh.GetAllBoneWeights().ToArray();
             Assert.Equal(new[] { 0, 1, 1, 0 }, weights.Select(weight => weight.boneIndex));
             Assert.Equal(new[] { 1f, 1f, 0.75f, 0.25f }, weights.Select(weight => weight.weight));
+
+            // Body's second submesh lists Spine before Hip and its first lists Hip alone; Prop's
+            // second submesh has no bones.
+            var split = AssimpImporter.Load(DataPath("split.x"));
+            var body = split.Objects["Body"].GetComponent<SkinnedMeshRenderer>();
+            Assert.Equal(new[] { split.Objects["Hip"].transform, split.Objects["Spine"].transform }, body.bones);
+            AssertClose(new Vector3(0f, -1f, 0f), body.sharedMesh.bindposes[1].GetPosition());
+            Assert.Equal(new[] { 0, 0, 0, 1, 1, 0 }, body.sharedMesh.GetAllBoneWeights().ToArray().Select(weight => weight.boneIndex));
+            Assert.NotNull(split.Objects["Prop"].GetComponent<MeshRenderer>());
         }
 
         [Fact]
@@ -96,6 +111,7 @@ namespace Assimp.Tests
             Assert.Equal(0.5f, glass.color.a, 4);
             Assert.True(glass.IsKeywordEnabled("_ALPHABLEND_ON"));
             Assert.Equal(3000, glass.renderQueue);
+            Assert.Equal(0f, glass.GetFloat("_ZWrite"));
             Assert.Equal("Evvavo/Assimp (Unlit)", glass.shader.name);
 
             var metal = AssimpImporter.Load(DataPath("skinned.gltf")).Materials.Single(material => material.name == "Metal");
@@ -147,6 +163,13 @@ namespace Assimp.Tests
             AssertClose(new Vector3(-0.5f, 2f, 0f), spine.localPosition);
             AssertClose(new Quaternion(0f, -0.7071068f, 0f, 0.7071068f), spine.localRotation);
             AssertClose(new Vector3(2f, 2f, 2f), spine.localScale);
+
+            // The .x file gives no ticks per second, so its 50 ticks take 2 s at 25 a second.
+            var split = AssimpImporter.Load(DataPath("split.x"));
+            var move = Assert.Single(split.AnimationClips);
+            Assert.Equal(2f, move.length);
+            move.SampleAnimation(split.gameObject, 1f);
+            AssertClose(new Vector3(-1f, 1f, 0f), split.Objects["Spine"].transform.localPosition);
         }
 
         [Fact]
@@ -223,6 +246,7 @@ namespace Assimp.Tests
             var spine = container.Objects["Spine"].transform;
 
             Assert.Same(spine, container.transform.RecursiveFindTransform("Spine"));
+            Assert.Same(spine.parent, container.transform.RecursiveFindTransform("Hip"));
             Assert.Null(container.transform.RecursiveFindTransform("Missing"));
             Assert.Equal("skinned/Hip/Spine", spine.GetPath(container.transform));
             Assert.Equal("Hip/Spine", spine.GetPath(container.transform, true));
