@@ -230,13 +230,13 @@ namespace Assimp
                     // Cutout keeps depth writes and plain blending, and sits in the alpha-test
                     // queue at 2450.
                     material.SetOverrideTag("RenderType", "TransparentCutout");
-                    material.SetFloat("_SrcBlend", 1);
-                    material.SetFloat("_DstBlend", 0);
+                    material.SetFloat("_SrcBlend", (float)BlendMode.One);
+                    material.SetFloat("_DstBlend", (float)BlendMode.Zero);
                     material.SetFloat("_ZWrite", 1);
                     material.EnableKeyword("_ALPHATEST_ON");
                     material.DisableKeyword("_ALPHABLEND_ON");
                     material.DisableKeyword("_ALPHAPREMULTIPLY_ON");
-                    material.renderQueue = 2450;
+                    material.renderQueue = (int)RenderQueue.AlphaTest;
                     break;
                 case "BLEND":
                     SetBlendAlphaMode(material);

@@ -258,6 +258,7 @@ namespace UnityEngine.Rendering
     public enum RenderQueue
     {
         Geometry = 2000,
+        AlphaTest = 2450,
         Transparent = 3000
     }
 
