@@ -98,9 +98,9 @@ namespace Assimp
             var yRotationAnimationCurve = new AnimationCurve();
             var zRotationAnimationCurve = new AnimationCurve();
             var wRotationAnimationCurve = new AnimationCurve();
-            foreach (var vectorKey in aiAnimationChannel.RotationKeys)
+            foreach (var quatKey in aiAnimationChannel.RotationKeys)
             {
-                var value = vectorKey.Value;
+                var value = quatKey.Value;
                 // Keys go through the same handedness conversion used for node transforms, so the
                 // animated values match the static pose.
                 value = LeftHandedSystem.GetQuaternion(value);
@@ -108,7 +108,7 @@ namespace Assimp
                 {
                     isConstant = false;
                 }
-                var keyTime = (float)(vectorKey.Time / aiAnimation.TicksPerSeconds);
+                var keyTime = (float)(quatKey.Time / aiAnimation.TicksPerSeconds);
                 xRotationAnimationCurve.AddKey(keyTime, value.x);
                 yRotationAnimationCurve.AddKey(keyTime, value.y);
                 zRotationAnimationCurve.AddKey(keyTime, value.z);

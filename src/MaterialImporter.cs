@@ -14,7 +14,7 @@ namespace Assimp
         /// These lookups run once, at class initialisation. A shader that is not included in the
         /// build yields null here.
         /// </summary>
-        private static Shader _blitBumpmapShader = Shader.Find("Unlit/Blit (Normal)");
+        private static Shader _blitBumpMapShader = Shader.Find("Unlit/Blit (Normal)");
         private static Shader _standardShader = Shader.Find("Evvavo/Assimp (Standard)");
         private static Shader _unlitShader = Shader.Find("Evvavo/Assimp (Unlit)");
 
@@ -24,7 +24,7 @@ namespace Assimp
             {
                 if (!_blitBumpMapMaterial)
                 {
-                    _blitBumpMapMaterial = new Material(_blitBumpmapShader);
+                    _blitBumpMapMaterial = new Material(_blitBumpMapShader);
                 }
 
                 return _blitBumpMapMaterial;

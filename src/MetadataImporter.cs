@@ -77,12 +77,12 @@ namespace Assimp
 
             // These Vector4s are columns. The constructor takes columns, so right, up and forward
             // become the matrix's first three columns.
-            var rootTransformMatrix = new Vector4(rightVector.x, upVector.x, forwardVector.x, 0.0f);
-            var m01 = new Vector4(rightVector.y, upVector.y, forwardVector.y, 0.0f);
-            var m02 = new Vector4(rightVector.z, upVector.z, forwardVector.z, 0.0f);
-            var m03 = new Vector4(0.0f, 0.0f, 0.0f, 1.0f);
+            var column0 = new Vector4(rightVector.x, upVector.x, forwardVector.x, 0.0f);
+            var column1 = new Vector4(rightVector.y, upVector.y, forwardVector.y, 0.0f);
+            var column2 = new Vector4(rightVector.z, upVector.z, forwardVector.z, 0.0f);
+            var column3 = new Vector4(0.0f, 0.0f, 0.0f, 1.0f);
 
-            return new Matrix4x4(rootTransformMatrix, m01, m02, m03);
+            return new Matrix4x4(column0, column1, column2, column3);
         }
     }
 }

@@ -103,11 +103,11 @@ namespace Assimp
                         if (aiBone.Weights != null)
                         {
                             // offset would only be useful when there will be more than one skinned mesh with bones
-                            foreach (var bone in aiBone.Weights)
+                            foreach (var vertexWeight in aiBone.Weights)
                             {
                                 // Near-zero weights are dropped so they do not take up one of a
                                 // vertex's influence slots.
-                                if (bone.Weight <= Mathf.Epsilon)
+                                if (vertexWeight.Weight <= Mathf.Epsilon)
                                 {
                                     continue;
                                 }
@@ -115,14 +115,14 @@ namespace Assimp
                                 // VertexId is local to its scene mesh. Adding the running vertex
                                 // count maps it into the merged mesh, so with meshes of 100 and 50
                                 // vertices, local vertex 3 of the second mesh becomes 103.
-                                var vertexIndex = bone.VertexId + offsetVertex;
+                                var vertexIndex = vertexWeight.VertexId + offsetVertex;
                                 if (vertices[vertexIndex] == null)
                                 {
                                     vertices[vertexIndex] = new AttachedToBoneVertex();
                                 }
 
                                 vertices[vertexIndex].BonesWeight.Add(new BoneWeight1()
-                                    {boneIndex = boneIndex, weight = bone.Weight});
+                                    {boneIndex = boneIndex, weight = vertexWeight.Weight});
                                 // SetBoneWeights requires each vertex's weights in descending
                                 // order, so the list is re-sorted after every insert.
                                 vertices[vertexIndex].BonesWeight.Sort((a, b) => (b.weight < a.weight ? -1:1)); 
@@ -172,11 +172,11 @@ namespace Assimp
 
                     // Temp native arrays are disposed right after SetBoneWeights copies their data
                     // into the mesh.
-                    var nativeBone = new NativeArray<BoneWeight1>(bonesWeights.ToArray(), Allocator.Temp);
+                    var bonesWeightsNative = new NativeArray<BoneWeight1>(bonesWeights.ToArray(), Allocator.Temp);
                     var bonesPerVertexNative = new NativeArray<byte>(bonesPerVertex.ToArray(),Allocator.Temp);
-                    mesh.SetBoneWeights(bonesPerVertexNative, nativeBone);
+                    mesh.SetBoneWeights(bonesPerVertexNative, bonesWeightsNative);
                     mesh.bindposes = bindPoses;
-                    nativeBone.Dispose();
+                    bonesWeightsNative.Dispose();
                     bonesPerVertexNative.Dispose();
 
                     skinnedMeshRenderer.bones = bonesElements;

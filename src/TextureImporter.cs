@@ -28,11 +28,11 @@ namespace Assimp
             model.Textures = new List<KeyValuePair<string, Texture>>();
             for (var i = 0; i < sceneObject.Textures.Count; i++)
             {
-                var nativeTextures = Marshalling.GetValue<aiTexture>(sceneObject.NativeTextures[i]);
+                var nativeTexture = Marshalling.GetValue<aiTexture>(sceneObject.NativeTextures[i]);
                 // A native texture entry that cannot be marshalled is skipped, so list positions
                 // can differ from scene indices.
-                if (!nativeTextures.HasValue) continue;
-                var aiTexture = (aiTexture)nativeTextures;
+                if (!nativeTexture.HasValue) continue;
+                var aiTexture = (aiTexture)nativeTexture;
                 var textureData = Marshalling.GetBytes(aiTexture.NativePtr, (int) aiTexture.NativeDataSize);
 
                 // The 2x2 size is a placeholder, because LoadImage resizes the texture to match
