@@ -91,8 +91,7 @@ namespace Assimp
         private static void ProcessLocalRotation(aiNodeAnim aiAnimationChannel, aiAnimation aiAnimation, AnimationClip animationClip, string path)
         {
             var isConstant = true;
-            var constantValue = aiAnimationChannel.RotationKeys.FirstOrDefault().Value;
-            constantValue = LeftHandedSystem.GetQuaternion(constantValue);
+            var constantValue = LeftHandedSystem.GetQuaternion(aiAnimationChannel.RotationKeys.FirstOrDefault().Value);
             //Apply transform
             var xRotationAnimationCurve = new AnimationCurve();
             var yRotationAnimationCurve = new AnimationCurve();
@@ -100,10 +99,9 @@ namespace Assimp
             var wRotationAnimationCurve = new AnimationCurve();
             foreach (var quatKey in aiAnimationChannel.RotationKeys)
             {
-                var value = quatKey.Value;
                 // Keys go through the same handedness conversion used for node transforms, so the
                 // animated values match the static pose.
-                value = LeftHandedSystem.GetQuaternion(value);
+                var value = LeftHandedSystem.GetQuaternion(quatKey.Value);
                 if (Quaternion.Angle(value, constantValue) > Mathf.Epsilon)
                 {
                     isConstant = false;
@@ -127,16 +125,14 @@ namespace Assimp
         private static void ProcessLocalPosition(aiNodeAnim aiAnimationChannel, aiAnimation aiAnimation, AnimationClip animationClip, string path)
         {
             var isConstant = true;
-            var constantValue = aiAnimationChannel.PositionKeys.FirstOrDefault().Value;
-            constantValue = LeftHandedSystem.GetVector3(constantValue);
+            var constantValue = LeftHandedSystem.GetVector3(aiAnimationChannel.PositionKeys.FirstOrDefault().Value);
             //Apply transform
             var xPositionAnimationCurve = new AnimationCurve();
             var yPositionAnimationCurve = new AnimationCurve();
             var zPositionAnimationCurve = new AnimationCurve();
             foreach (var vectorKey in aiAnimationChannel.PositionKeys)
             {
-                var value = vectorKey.Value;
-                value = LeftHandedSystem.GetVector3(value);
+                var value = LeftHandedSystem.GetVector3(vectorKey.Value);
                 if (Vector3.Distance(constantValue, value) > Mathf.Epsilon)
                 {
                     isConstant = false;

@@ -19,12 +19,8 @@ namespace Assimp
         /// </summary>
         public static Matrix4x4 GetMatrix(Matrix4x4 source)
         {
-            var col = source.GetColumn(0);
-            col = -col;
-            source.SetColumn(0, col);
-            var row = source.GetRow(0);
-            row = -row;
-            source.SetRow(0,row);
+            source.SetColumn(0, -source.GetColumn(0));
+            source.SetRow(0, -source.GetRow(0));
             
             return source;
         }

@@ -221,9 +221,9 @@ namespace Assimp
 #pragma warning restore 414, 169
 
         public IntPtr NativePtr => mIndices;
-        public int NativeSize => ((int)mNumIndices);
+        public int NativeSize => (int)mNumIndices;
 
-        public int[] Indices => Marshalling.GetInts(mIndices, ((int)mNumIndices));
+        public int[] Indices => Marshalling.GetInts(mIndices, (int)mNumIndices);
     }
 
 
@@ -247,8 +247,7 @@ namespace Assimp
 
             foreach (var p in Properties)
             {
-                var tt = p.TextureType;
-                if (tt == textureType)
+                if (p.TextureType == textureType)
                 {
                     return p;
                 }
@@ -303,14 +302,12 @@ namespace Assimp
                 return new Color(rgb[0], rgb[1], rgb[2], 1f);
             }
 
-            var value = Marshalling.GetValue<aiColor4D>(mData);
-            return value;
+            return Marshalling.GetValue<aiColor4D>(mData);
         }
 
         public float? GetFloatValue()
         {
-            var value = Marshalling.GetValue<float>(mData);
-            return value;
+            return Marshalling.GetValue<float>(mData);
         }
 
         /// <summary>
@@ -323,8 +320,7 @@ namespace Assimp
                 return Marshalling.GetValue<byte>(mData) != 0;
             }
 
-            var value = Marshalling.GetValue<bool>(mData);
-            return value;
+            return Marshalling.GetValue<bool>(mData);
         }
 
     }
@@ -507,32 +503,27 @@ namespace Assimp
 
         public float? GetFloatValue()
         {
-            var value = Marshalling.GetValue<float>(mData);
-            return value;
+            return Marshalling.GetValue<float>(mData);
         }
 
         public double? GetDoubleValue()
         {
-            var value = Marshalling.GetValue<double>(mData);
-            return value;
+            return Marshalling.GetValue<double>(mData);
         }
 
         public int? GetIntValue()
         {
-            var value = Marshalling.GetValue<int>(mData);
-            return value;
+            return Marshalling.GetValue<int>(mData);
         }
 
         public aiVector3D? GetVectorValue()
         {
-            var value = Marshalling.GetValue<aiVector3D>(mData);
-            return value;
+            return Marshalling.GetValue<aiVector3D>(mData);
         }
 
         public aiString? GetStringValue()
         {
-            var value = Marshalling.GetValue<aiString>(mData);
-            return value;
+            return Marshalling.GetValue<aiString>(mData);
         }
 
 

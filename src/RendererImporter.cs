@@ -143,8 +143,7 @@ namespace Assimp
                             bonesElements[boneIndex] = element.transform;
                         }
 
-                        var offsetMatrix = LeftHandedSystem.GetMatrix(aiBone.OffsetMatrix);
-                        bindPoses[boneIndex] = offsetMatrix;
+                        bindPoses[boneIndex] = LeftHandedSystem.GetMatrix(aiBone.OffsetMatrix);
                     }
 
                     // This advances the offset in the same order CreateMesh appended vertices,

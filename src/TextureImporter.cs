@@ -32,7 +32,7 @@ namespace Assimp
                 // A native texture entry that cannot be marshalled is skipped, so list positions
                 // can differ from scene indices.
                 if (!nativeTexture.HasValue) continue;
-                var aiTexture = (aiTexture)nativeTexture;
+                var aiTexture = nativeTexture.Value;
                 var textureData = Marshalling.GetBytes(aiTexture.NativePtr, (int) aiTexture.NativeDataSize);
 
                 // The 2x2 size is a placeholder, because LoadImage resizes the texture to match
