@@ -3,8 +3,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using AOT;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.Rendering;
 
 namespace Assimp
 {

@@ -11,13 +11,6 @@ namespace UnityEngine
     }
 }
 
-namespace UnityEngine.Assertions
-{
-    public static class Assert
-    {
-    }
-}
-
 namespace Unity.Collections
 {
     public enum Allocator
